@@ -1,4 +1,3 @@
-using CPAMLib.CPAMLogger;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -1,4 +1,3 @@
-using CPAMLib.CPAMLogger;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
