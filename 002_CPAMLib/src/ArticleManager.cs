@@ -586,6 +586,7 @@ namespace CPAMLib
             // 1. validate id exists
             if (ValidUserID() == false)
             {
+                RaiseEventThreadFail();
                 return;
             }
 
