@@ -632,6 +632,7 @@ namespace CPAMLib
                     // ApplyChanges. RemoveNotUpdated relies on that to find items no longer
                     // listed. This must be set before the ScrapeGroup calls.
                     UpdateTime = DateTime.Now;      // used to determine if article is new)
+                    int oldCount = Count;           // items added by this check come after these
 
                     // Each ScrapeGroup call returns the number of rows it found, so the counts
                     // reflect this page only. Items loaded from file that are no longer listed are
@@ -640,9 +641,10 @@ namespace CPAMLib
                     BlogCount    = ScrapeGroup(hDoc, ItemGroup.Blogs);
                     TipCount     = ScrapeGroup(hDoc, ItemGroup.Tips);
 
-                    // This must run after all three groups are scraped. Any item not stamped with
-                    // the current UpdateTime is treated as gone from the listing.
-                    RemoveNotUpdated();
+                    // This must run after all three groups are scraped. Any item from before this
+                    // check not stamped with the current UpdateTime is treated as gone from the
+                    // listing.
+                    RemoveNotUpdated(oldCount);
                     RaiseEventThreadProgress("Calculations");
                     CalculateAverages();
                     DetermineHighValues(ItemGroup.Articles);
@@ -734,13 +736,13 @@ namespace CPAMLib
             return itemkey;
         }
 
-        void RemoveNotUpdated()
+        void RemoveNotUpdated(int oldCount)
         {
             RaiseEventThreadProgress("Removing unchanged");
 
             // delete all articles not visited in this scrape
 
-            for (int i = Count - 1; i == 0; i--)
+            for (int i = oldCount - 1; i >= 0; i--)
             {
                 Article article = this[i];
                 if (article.TimeUpdated != UpdateTime)
