@@ -946,7 +946,7 @@ namespace CPAMLib
                         int identityLen = identity.Length;
                         // If the "Posted" marker is missing, IndexOf returns -1 and start becomes
                         // identityLen - 1, so the parse reads unrelated text. DateTime.TryParse
-                        // then usually falls back to the 2009-06-01 default.
+                        // then usually falls back to the 2009-01-01 default.
                         int start = content.IndexOf(identity) + identityLen;
 
                         // end
@@ -962,7 +962,7 @@ namespace CPAMLib
 
                         if (DateTime.TryParse(data2, out date) == false)
                         {
-                            date = new DateTime(2009, 6, 1);
+                            date = new DateTime(2009, 1, 1);
                         }
                     }
                 }
