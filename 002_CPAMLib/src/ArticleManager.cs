@@ -1218,6 +1218,10 @@ namespace CPAMLib
 
         void DetermineHighValues(ItemGroup itemGroup)
         {
+            foreach (var article in this.Where(item => item.Group == itemGroup))
+            {
+                article.Highs = HighValues.None;
+            }
             DetermineHighValues(itemGroup, DataItem.Bookmarks);
             DetermineHighValues(itemGroup, DataItem.Downloads);
             DetermineHighValues(itemGroup, DataItem.Popularity);
