@@ -563,7 +563,7 @@ namespace CPAMLib
             // starts, so two threads never fill the collection at once.
             if (ScraperThread != null)
             {
-                if (ScraperThread.ThreadState == ThreadState.Running)
+                if (ScraperThread.IsAlive)
                 {
                     try
                     {
@@ -607,7 +607,7 @@ namespace CPAMLib
         {
             if (ScraperThread != null)
             {
-                if (ScraperThread.ThreadState == ThreadState.Running)
+                if (ScraperThread.IsAlive)
                 {
                     ScraperThread.Abort();
                 }
