@@ -83,7 +83,11 @@ namespace CPAMLib
         {
             //parse the Rep data here
             XDocument doc = XDocument.Parse(data);
-
+            foreach (XElement element in doc.Descendants("Reputation"))
+            {
+                AddOrUpdate(element);
+            }
+            SetTotalPoints();
         }
 
         /// <summary>
