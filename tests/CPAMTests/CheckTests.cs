@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using CPAMLib;
 using Xunit;
 
@@ -103,6 +106,77 @@ namespace CPAMTests
             Assert.False(StandIn.Check(manager, memberID));
             Assert.Equal(ScrapeResult.Fail, manager.LastScrapeResult);
             Assert.Empty(manager);
+        }
+
+        [Fact]
+        public void ACheckRemovesItemsGoneFromTheListingAndKeepsItsNewOnes()
+        {
+            ArticleManager single = StandIn.NewManager();
+            Assert.True(StandIn.Check(single, "2002"));
+            Assert.Equal("First steps with sockets", Assert.Single(single).Title);
+            m_site.Edit("First steps with sockets", "href", "/Articles/700002/More-sockets");
+            Assert.True(StandIn.Check(single, "2002"));
+            Assert.Equal("http://www.codeproject.com/Articles/700002/More-sockets", Assert.Single(single).Url);
+
+            ArticleManager several = StandIn.NewManager();
+            Assert.True(StandIn.Check(several, "1001"));
+            m_site.Remove("Trim a path");
+            m_site.Edit("A small undo stack", "href", "/Articles/500999/A-small-undo-stack");
+            Assert.True(StandIn.Check(several, "1001"));
+            Assert.Equal(7, several.Count);
+            Assert.DoesNotContain(several, article => article.Title == "Trim a path" || article.Url.Contains("500233"));
+            Assert.Contains(several, article => article.Url.Contains("500999"));
+        }
+
+        [Fact]
+        public void RescanTipPostedDatesFetchesATipWhosePageHadNoDate()
+        {
+            m_site.Edit("Trim a path", "posted", "");
+            ArticleManager manager = StandIn.NewManager();
+            Assert.True(StandIn.Check(manager, "1001"));
+            Article tip = Item(manager, "Trim a path");
+            Assert.Equal(new DateTime(2009, 1, 1), tip.DatePosted);
+
+            m_site.Edit("Trim a path", "posted", "9 Aug 2011");
+            manager.RescanTipPostedDates();
+            Assert.Equal(new DateTime(2011, 8, 9), tip.DatePosted);
+        }
+
+        [Fact]
+        public void ALeadThatChangesHandsMovesItsFlag()
+        {
+            ArticleManager manager = StandIn.NewManager();
+            Assert.True(StandIn.Check(manager, "1001"));
+            Assert.True(Item(manager, "Reading HTML tables in C#").HasHighValue(HighValues.ViewedMost));
+
+            m_site.Edit("A small undo stack", "views", "20000");
+            Assert.True(StandIn.Check(manager, "1001"));
+            Assert.True(Item(manager, "A small undo stack").HasHighValue(HighValues.ViewedMost));
+            Assert.False(Item(manager, "Reading HTML tables in C#").HasHighValue(HighValues.ViewedMost));
+        }
+
+        [Fact]
+        public void AbortEndsACheckWaitingOnAPageThatNeverAnswers()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            WebRequest.DefaultWebProxy = new WebProxy(string.Format("http://127.0.0.1:{0}", ((IPEndPoint)silent.LocalEndpoint).Port));
+            ArticleManager manager = StandIn.NewManager();
+            bool completed = false;
+            manager.ScrapeComplete += (sender, e) => completed = true;
+
+            manager.ScrapeWebPage("1001");
+            using (TcpClient waiting = silent.AcceptTcpClient())
+            {
+                while ((manager.ScraperThread.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                {
+                    Thread.Sleep(10);
+                }
+                manager.Abort();
+                Assert.True(manager.ScraperThread.Join(TimeSpan.FromSeconds(10)));
+            }
+            silent.Stop();
+            Assert.False(completed);
         }
     }
 }

@@ -75,5 +75,26 @@ namespace CPAMTests
             Assert.Equal(0m, loaded.AvgBlogRating);
             Assert.Equal((7m / 3 + 6m) / 2, loaded.AvgOverallRating);
         }
+
+        [Fact]
+        public void UpdateListTakesSavedReputationXml()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            ArticleManager saved = NewManager(folder);
+            saved.Reputations.AddOrUpdate(ReputationCategoryType.Author, 300);
+            saved.Reputations.AddOrUpdate(ReputationCategoryType.Participant, 120);
+            saved.SaveData();
+
+            ReputationList list = new ReputationList();
+            list.AddOrUpdate(ReputationCategoryType.Author, 250);
+            list.SetTotalPoints();
+            list.UpdateList(File.ReadAllText(Path.Combine(folder, "Cpam3Data.xml")));
+
+            Assert.Equal(2, list.Count);
+            Assert.Equal(50, list.Find(ReputationCategoryType.Author).PointsDifference);
+            Assert.Equal(120, list.Find(ReputationCategoryType.Participant).Points);
+            Assert.Equal(420, list.TotalPoints);
+            Assert.Equal(170, list.PointsDifference);
+        }
     }
 }
