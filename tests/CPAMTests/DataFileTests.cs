@@ -13,12 +13,6 @@ namespace CPAMTests
     /// </summary>
     public class DataFileTests
     {
-        static ArticleManager NewManager(string folder)
-        {
-            Directory.CreateDirectory(folder);
-            return new ArticleManager { AppDataPath = folder };
-        }
-
         static Article Item(string title, ItemGroup group, int views, int bookmarks, decimal rating, decimal popularity)
         {
             return new Article(title, "About " + title, "http://www.codeproject.com/" + title.Replace(' ', '-'),
@@ -28,8 +22,7 @@ namespace CPAMTests
         [Fact]
         public void SaveThenLoadBringsBackEveryFieldAndTheReputation()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            ArticleManager saved = NewManager(folder);
+            ArticleManager saved = StandIn.NewManager();
             Article article = Item("A blog", ItemGroup.Blogs, 3456, 7, 4.56m, 3.21m);
             article.TimeUpdated = new DateTime(2012, 1, 2, 3, 4, 5);
             saved.Add(article);
@@ -37,7 +30,7 @@ namespace CPAMTests
             saved.Reputations.AddOrUpdate(ReputationCategoryType.Editor, 56);
             saved.SaveData();
 
-            ArticleManager loaded = NewManager(folder);
+            ArticleManager loaded = new ArticleManager { AppDataPath = saved.AppDataPath };
             loaded.LoadData();
 
             Article back = Assert.Single(loaded);
@@ -51,8 +44,7 @@ namespace CPAMTests
         [Fact]
         public void LoadWorksOutAveragesAndHighValues()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            ArticleManager saved = NewManager(folder);
+            ArticleManager saved = StandIn.NewManager();
             saved.Add(Item("Unrated", ItemGroup.Articles, 100, 1, 0m, 5m));
             saved.Add(Item("Fewer bookmarks", ItemGroup.Articles, 200, 1, 3m, 5m));
             saved.Add(Item("More bookmarks", ItemGroup.Articles, 200, 3, 4m, 5m));
@@ -61,7 +53,7 @@ namespace CPAMTests
             saved.Add(Item("Alternate Tip to Tip one", ItemGroup.Tips, 10, 0, 3m, 2m));
             saved.SaveData();
 
-            ArticleManager loaded = NewManager(folder);
+            ArticleManager loaded = new ArticleManager { AppDataPath = saved.AppDataPath };
             loaded.LoadData();
 
             Func<string, Article> item = title => loaded.Single(a => a.Title == title);
@@ -79,8 +71,7 @@ namespace CPAMTests
         [Fact]
         public void UpdateListTakesSavedReputationXml()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            ArticleManager saved = NewManager(folder);
+            ArticleManager saved = StandIn.NewManager();
             saved.Reputations.AddOrUpdate(ReputationCategoryType.Author, 300);
             saved.Reputations.AddOrUpdate(ReputationCategoryType.Participant, 120);
             saved.SaveData();
@@ -88,7 +79,7 @@ namespace CPAMTests
             ReputationList list = new ReputationList();
             list.AddOrUpdate(ReputationCategoryType.Author, 250);
             list.SetTotalPoints();
-            list.UpdateList(File.ReadAllText(Path.Combine(folder, "Cpam3Data.xml")));
+            list.UpdateList(File.ReadAllText(Path.Combine(saved.AppDataPath, "Cpam3Data.xml")));
 
             Assert.Equal(2, list.Count);
             Assert.Equal(50, list.Find(ReputationCategoryType.Author).PointsDifference);
