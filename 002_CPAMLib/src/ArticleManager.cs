@@ -1182,8 +1182,11 @@ namespace CPAMLib
                         TipVotes += article.Votes;
                         TipBookmarks += article.Bookmarks;
 
-                        Averages["TipsRating"] += article.Rating;
-                        Averages["TipsPopularity"] += article.Popularity;
+                        if (!article.IsAlternateTip)
+                        {
+                            Averages["TipsRating"] += article.Rating;
+                            Averages["TipsPopularity"] += article.Popularity;
+                        }
                         break;
                 }
             }
@@ -1199,9 +1202,9 @@ namespace CPAMLib
             Averages["ArticlesPopularity"] /= Math.Max(1, articleCount);
             Averages["BlogsRating"] /= Math.Max(1, blogCount);
             Averages["BlogsPopularity"] /= Math.Max(1, blogCount);
-            // Tips flagged IsAlternateTip still add their rating and popularity to the sums above,
-            // but are left out of the divisor here. Example: 4 tips rated 4, 4, 5 and 0, one of
-            // them alternate, give 13 / 3 = 4.33 rather than 13 / 4.
+            // Tips flagged IsAlternateTip are left out of the rating and popularity sums above and
+            // out of the divisor here. Example: 4 tips rated 4, 4, 5 and 3, the last one alternate,
+            // give 13 / 3 = 4.33 rather than 16 / 4.
             Averages["TipsRating"] /= Math.Max(1, (tipCount - alternateTips));
             Averages["TipsPopularity"] /= Math.Max(1, (tipCount - alternateTips));
             decimal sumRating = Averages["ArticlesRating"] + Averages["BlogsRating"] + Averages["TipsRating"];

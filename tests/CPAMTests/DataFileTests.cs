@@ -62,10 +62,10 @@ namespace CPAMTests
             Assert.Equal(HighValues.None, item("Unrated").Highs & (HighValues.RatedLowest | HighValues.PopularityHighest));
 
             Assert.Equal(7m / 3, loaded.AvgArticleRating);
-            Assert.Equal(12m / 2, loaded.AvgTipRating);
-            Assert.Equal(6m / 2, loaded.AvgTipPopularity);
+            Assert.Equal(9m / 2, loaded.AvgTipRating);
+            Assert.Equal(4m / 2, loaded.AvgTipPopularity);
             Assert.Equal(0m, loaded.AvgBlogRating);
-            Assert.Equal((7m / 3 + 6m) / 2, loaded.AvgOverallRating);
+            Assert.Equal((7m / 3 + 9m / 2) / 2, loaded.AvgOverallRating);
         }
 
         [Fact]
