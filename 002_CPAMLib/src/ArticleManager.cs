@@ -525,12 +525,13 @@ namespace CPAMLib
                 page = web.Load(url);
                 page.OptionFixNestedTags = true;
 
-                // m_statusCode keeps its last value when Load throws, because the exception is
-                // swallowed. A null page can then arrive alongside a stale OK status.
                 m_statusCode = web.StatusCode;
             }
             catch (Exception ex)
             {
+                // No response: the page was not reached, so a null page never comes with the
+                // last request's OK status.
+                m_statusCode = HttpStatusCode.ServiceUnavailable;
             }
 
             return page;
@@ -1368,6 +1369,11 @@ namespace CPAMLib
                         try
                         {
                             string val = GetUserInfo(false);
+                            if (m_statusCode == HttpStatusCode.ServiceUnavailable)
+                            {
+                                // the page was not reached: a failed attempt, tried again below
+                                throw new WebException("Page not reached");
+                            }
                             // A page titled with the site's generic title means the member id did
                             // not resolve. This counts as a reachable page but an invalid user.
                             ret = (string.IsNullOrEmpty(val) == false) && (val.IndexOf("CodeProject - CodeProject") < 0);

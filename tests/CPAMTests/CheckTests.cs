@@ -109,6 +109,22 @@ namespace CPAMTests
         }
 
         [Fact]
+        public void AnItemPageThatCannotBeReachedLeavesItsDateToTheNextCheck()
+        {
+            ArticleManager manager = StandIn.NewManager();
+            manager.ScrapeProgress += (sender, e) =>
+            {
+                if (e.Message == "Calculations")
+                {
+                    m_site.Dispose();
+                }
+            };
+            Assert.True(StandIn.Check(manager, "1001"));
+            Assert.Equal(ScrapeResult.Success, manager.LastScrapeResult);
+            Assert.Equal(new DateTime(0), Item(manager, "Reading HTML tables in C#").DatePosted);
+        }
+
+        [Fact]
         public void ACheckRemovesItemsGoneFromTheListingAndKeepsItsNewOnes()
         {
             ArticleManager single = StandIn.NewManager();
