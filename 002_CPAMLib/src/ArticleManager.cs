@@ -558,6 +558,12 @@ namespace CPAMLib
             // Auto-refresh allows more connection attempts (10 instead of 3), since no one is
             // waiting to retry by hand.
             m_maxConnectTries = AutoRefresh ? 10 : 3;
+            // Another member ID is validated again, and its name read afresh.
+            if (userID != UserID)
+            {
+                m_validUser = false;
+                UserName = "";
+            }
             UserID = userID;
 
             // Only one scrape runs at a time. A running thread is aborted before the new one
@@ -1377,9 +1383,9 @@ namespace CPAMLib
                             // A page titled with the site's generic title means the member id did
                             // not resolve. This counts as a reachable page but an invalid user.
                             ret = (string.IsNullOrEmpty(val) == false) && (val.IndexOf("CodeProject - CodeProject") < 0);
-                            // Replace is called on val even when it is null or empty. It throws on
-                            // null, and that is then caught as a failed attempt.
-                            UserName = val.Replace(" - Professional Profile - CodeProject", "");
+                            // Only a valid member's name is kept. The generic title is not, so the
+                            // title is read again for the next ID.
+                            UserName = ret ? val.Replace(" - Professional Profile - CodeProject", "") : "";
                             success = true;
                         }
                         catch (Exception ex)

@@ -106,6 +106,13 @@ namespace CPAMTests
             Assert.False(StandIn.Check(manager, memberID));
             Assert.Equal(ScrapeResult.Fail, manager.LastScrapeResult);
             Assert.Empty(manager);
+
+            // A good ID after a failed one, and another ID after a good one, are each validated.
+            Assert.True(StandIn.Check(manager, "1001"));
+            Assert.Equal("Jane Roe", manager.UserName);
+            Assert.False(StandIn.Check(manager, memberID));
+            Assert.True(StandIn.Check(manager, "2002"));
+            Assert.Equal("John Doe", manager.UserName);
         }
 
         [Fact]
