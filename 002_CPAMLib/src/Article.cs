@@ -215,7 +215,7 @@ namespace CPAMLib
                 changeType = ChangeType.Up; //increased value
             }
             else
-                if (count < 0 && Math.Abs(count) > threshold)
+                if (count < 0 && Math.Abs(count) >= threshold)
             {
                     changeType = ChangeType.Down; //decreased value
             }
