@@ -188,13 +188,25 @@ namespace CPAMTests
             bool completed = false;
             manager.ScrapeComplete += (sender, e) => completed = true;
 
-            manager.ScrapeWebPage("1001");
-            using (TcpClient waiting = silent.AcceptTcpClient())
+            Action waitForBlock = () =>
             {
                 while ((manager.ScraperThread.ThreadState & ThreadState.WaitSleepJoin) == 0)
                 {
                     Thread.Sleep(10);
                 }
+            };
+
+            manager.ScrapeWebPage("1001");
+            Thread first = manager.ScraperThread;
+            using (TcpClient waiting = silent.AcceptTcpClient())
+            {
+                waitForBlock();
+                manager.ScrapeWebPage("1001");      // a refresh aborts the check that still waits
+                Assert.True(first.Join(TimeSpan.FromSeconds(10)));
+            }
+            using (TcpClient waiting = silent.AcceptTcpClient())
+            {
+                waitForBlock();
                 manager.Abort();
                 Assert.True(manager.ScraperThread.Join(TimeSpan.FromSeconds(10)));
             }
