@@ -688,7 +688,7 @@ namespace CPAMLib
 
                 string key = "";
 
-                // The description is read from child node 4 of the row span. The license and stats
+                // The stats are read from child node 4 of the row span. The license and description
                 // blocks are read from the end of the child list, at Count - 4 and Count - 2, so
                 // extra nodes in the middle don't move them.
                 const int SHIFT = 4;
@@ -714,15 +714,11 @@ namespace CPAMLib
 
                         articleTitle = columns[1].InnerText;
                         articleUrl = columns[1].FirstChild.GetAttributeValue("href", "");
-                        articleDesc = CleanData(columns[firstCol].InnerText);
+                        articleData = CleanData(columns[firstCol].InnerText);
                         articleLicense = CleanData(columns[columns.Count - 4].InnerText);
-                        articleData = columns[columns.Count - 2].InnerText;
+                        articleDesc = columns[columns.Count - 2].InnerText;
 
-                        // The arguments are passed as (title, url, data, desc, license), but the
-                        // parameters are declared as (title, url, desc, data, license). The stats
-                        // text therefore arrives in articleDesc and the description arrives in
-                        // articleData.
-                        ProcessGroupItem ( articleTitle , articleUrl, articleData, articleDesc, articleLicense, group);
+                        ProcessGroupItem ( articleTitle , articleUrl, articleDesc, articleData, articleLicense, group);
                         itemkey++;
                     }
                 }
