@@ -1239,11 +1239,11 @@ namespace CPAMLib
         void DetermineHighValues(ItemGroup itemGroup, DataItem dataItem)
         {
             // get list of all items in this group
-            var value = from article  in this.Cast<Article>()
+            var value = from article  in this
                         where (article.Group == itemGroup)
                         select article;
 
-            List<Article> listArticleGroup = value.ToList<Article>();
+            List<Article> listArticleGroup = value.ToList();
          
             if (listArticleGroup.Count > 0)
             {
