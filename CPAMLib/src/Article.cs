@@ -355,9 +355,7 @@ namespace CPAMLib
                 return -1;
             }
 
-            int val = string.Compare(this.Title, article.Title);
-
-            return val;
+            return string.Compare(this.Title, article.Title);
         }
 
         #endregion
@@ -656,8 +654,7 @@ namespace CPAMLib
             {
                 // Values are written with the current culture's default formats, and Parse reads
                 // them back the same way, so a file is tied to the culture it was saved in.
-                XElement tElem =
-                    new XElement("CPAMItem",
+                return new XElement("CPAMItem",
                         new XElement("Title", Title),
                         new XElement("Desc", Description),
                         new XElement("Url", Url),
@@ -672,8 +669,6 @@ namespace CPAMLib
                         new XElement("Downloads", Downloads.ToString()),
                         new XElement("TimeUpdated", TimeUpdated.ToString())
                         );
-
-                return tElem;
             }
             set
             {

@@ -539,15 +539,13 @@ namespace CPAMLib
 
         public bool BeforeRequest(HttpWebRequest request)
         {
-            bool ret = true;
-
             // Adding request headers
             request.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.9.0.19) Gecko/2010031422 Firefox/3.0.17";
             // A 60-second timeout per request, so a stalled request fails that attempt rather than
             // holding the scraper thread indefinitely.
             request.Timeout = 60000;
 
-            return ret;
+            return true;
         }
 
         //------------------------------------------------

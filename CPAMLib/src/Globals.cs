@@ -12,8 +12,7 @@ namespace CPAMLib
         {
 
             //verify that the value exists in the enum
-            T retVal = Enum.IsDefined(typeof(T), value) ? (T)(object)value : defaultValue;
-            return retVal;
+            return Enum.IsDefined(typeof(T), value) ? (T)(object)value : defaultValue;
         }
 
         /// <summary>
@@ -24,9 +23,7 @@ namespace CPAMLib
         {
 
             //verify that the value exists in the enum
-            T retVal = Enum.IsDefined(typeof(T), value) ? (T)Enum.Parse(typeof(T), value) : defaultValue;
-
-            return retVal;
+            return Enum.IsDefined(typeof(T), value) ? (T)Enum.Parse(typeof(T), value) : defaultValue;
         }
     }
 

@@ -168,14 +168,10 @@ namespace CPAMLib
                 // document.
                 if (Category != ReputationCategoryType.Unknown)
                 {
-                    XElement out_elem =
-                        new XElement("Reputation",
+                    return new XElement("Reputation",
                                         new XElement("Name", Category.ToString()),
                                         new XElement("Points", Points.ToString())
                                      );
-
-                    return out_elem;
-
                 }
 
                 return null;
