@@ -66,15 +66,15 @@ namespace CPAM3Browser
                 {
                     var pathParts = folderName.Split('\\');
                     int nonblankParts = 0;
-                    int index0pos = -1; //index of the first nonblank element found in the array
+                    int firstNonblankIndex = -1; //index of the first nonblank element found in the array
                     for (int i = 0; i < pathParts.Length; i++)
                     {
                         string element = pathParts[i];
                         if (element != "")
                         {
-                            if (index0pos == -1)
+                            if (firstNonblankIndex == -1)
                             {
-                                index0pos = i;
+                                firstNonblankIndex = i;
                             }
                             nonblankParts++;
                         }
@@ -83,9 +83,9 @@ namespace CPAM3Browser
                     {
                         throw new System.Exception("Invalid folder name specified (this function only creates the root app data folder for the application).");
                     }
-                    // index0pos is set here because nonblankParts is 1, so at least one element
-                    // was non-blank.
-                    folderName = pathParts[index0pos];
+                    // firstNonblankIndex is set here because nonblankParts is 1, so at least one
+                    // element was non-blank.
+                    folderName = pathParts[firstNonblankIndex];
                 }
             }
             // Reached for a blank or whitespace-only name, where appDataFolderPath was never

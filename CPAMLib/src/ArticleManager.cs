@@ -953,15 +953,15 @@ namespace CPAMLib
                         // end
                         int last = content.IndexOf("<", start);
 
-                        string data2 = content.Substring(start, last - start);
+                        string dateText = content.Substring(start, last - start);
 
                         // A two-digit year written with an apostrophe is widened to four digits.
                         // Example: "12 Mar '11" becomes "12 Mar 2011".
-                        data2 = data2.Replace("'", "20");
+                        dateText = dateText.Replace("'", "20");
 
 
 
-                        if (DateTime.TryParse(data2, out date) == false)
+                        if (DateTime.TryParse(dateText, out date) == false)
                         {
                             date = new DateTime(2009, 1, 1);
                         }
@@ -1428,8 +1428,8 @@ namespace CPAMLib
                         else
                         {
                             // wants user reputation
-                            HtmlNode tmpNode = hDoc.GetElementbyId("About");
-                            ParseReputationScores(tmpNode);
+                            HtmlNode aboutNode = hDoc.GetElementbyId("About");
+                            ParseReputationScores(aboutNode);
                         }
                     }
                 }
